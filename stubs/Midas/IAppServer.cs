@@ -1,0 +1,17 @@
+// Stand-in for the MIDAS type library's interop assembly: only the interface IAppServer, with the
+// seven AS_ members that KNmCtano implements. The real one comes with the client's MIDAS install.
+using System;
+
+namespace Midas
+{
+    public interface IAppServer
+    {
+        Object AS_ApplyUpdates(string ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData);
+        Object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref Object Params, ref Object OwnerData);
+        Object AS_DataRequest(string ProviderName, Object Data);
+        Object AS_GetProviderNames();
+        Object AS_GetParams(string ProviderName, ref Object OwnerData);
+        Object AS_RowRequest(string ProviderName, Object Row, int RequestType, ref Object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref Object Params, ref Object OwnerData);
+    }
+}
