@@ -19,7 +19,7 @@ namespace KNmCtanoBD
     public class KNmCtano : IKNmCtano, IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced as a whole by Set_Appserver; the old channel is not closed when that happens.
+        /// Replaced as a whole by Set_Appserver, which aborts the old channel.
         /// </summary>
         private IKNmCtanoWCF com;
 
@@ -46,9 +46,9 @@ namespace KNmCtanoBD
 
         #region APPSERVER
         /// <summary>
-        /// A lost connection or timeout is retried once on a new channel after a fresh login. A
-        /// failure on that retry leaves the catch block uncaught and is not wrapped as a
-        /// COMException.
+        /// A lost connection or timeout rebuilds the channel with a fresh login, but the delta is not
+        /// applied again, since the first attempt may have reached the server; the caller is told
+        /// instead.
         /// </summary>
         public Object AS_ApplyUpdates(string ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData)
         {
@@ -63,17 +63,15 @@ namespace KNmCtanoBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
                 InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? DBNull.Value : ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? DBNull.Value : ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -309,18 +307,17 @@ namespace KNmCtanoBD
             }
             catch (CommunicationException e)
             {
-                // Connection problems are not thrown here: the caller gets 0 with the message in
-                // p_txtError. InicializaServer relies on this, since an exception here would
-                // escape its retry.
+                // Connection problems are not thrown here: the caller gets 1, a failed login, with
+                // the message in p_txtError, and InicializaServer raises that text.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -496,8 +493,8 @@ namespace KNmCtanoBD
             }
         }
         /// <summary>
-        /// A lost connection or timeout causes one reconnect, a re-login and a second run of the
-        /// same SQL. If the first attempt reached the server, the statement may run twice.
+        /// A lost connection or timeout causes one reconnect and a re-login, but the SQL is not run
+        /// again, since the first attempt may have reached the server; the caller is told instead.
         /// </summary>
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
@@ -515,27 +512,15 @@ namespace KNmCtanoBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
                 InicializaServer();
-                object[] vardataIN2;
-                object[] vardataOUT2;
-                int rsp2;
-                vardataIN2 = (object[])pDataIN;
-                rsp2 = com.EjecutarSQL(vardataIN2, out vardataOUT2, out pStError);
-                pDataOUT = vardataOUT2;
-                return rsp2;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] vardataIN3;
-                object[] vardataOUT3;
-                int rsp3;
-                vardataIN3 = (object[])pDataIN;
-                rsp3 = com.EjecutarSQL(vardataIN3, out vardataOUT3, out pStError);
-                pDataOUT = vardataOUT3;
-                return rsp3;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -568,6 +553,8 @@ namespace KNmCtanoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCtanoWCF>(valueA, valueB).Channel;
         }
 

@@ -45,12 +45,30 @@ namespace KNmCtanoBD.Tests
         }
 
         /// <summary>
+        /// The stand-in's console; TrasEjecutar runs once, after the first echo, while the server
+        /// is still inside the call.
+        /// </summary>
+        private class Consola : StringWriter
+        {
+            public Action TrasEjecutar;
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                Action accion = TrasEjecutar;
+                TrasEjecutar = null;
+                if (accion != null)
+                    accion();
+            }
+        }
+
+        /// <summary>
         /// What the stand-in printed while the call ran: its echo of what it received.
         /// </summary>
-        private static string Eco(Action llamada)
+        private static string Eco(Action llamada, Action trasEjecutar = null)
         {
             TextWriter anterior = Console.Out;
-            StringWriter salida = new StringWriter();
+            StringWriter salida = new Consola { TrasEjecutar = trasEjecutar };
             Console.SetOut(salida);
             try
             {
@@ -93,7 +111,7 @@ namespace KNmCtanoBD.Tests
             Assert.Equal("", error);
 
             host.Close();
-            Assert.Equal(0, Entrar("clave", out datos, out error));
+            Assert.Equal(1, Entrar("clave", out datos, out error));
             Assert.False(string.IsNullOrEmpty(error));
         }
 
@@ -220,17 +238,34 @@ namespace KNmCtanoBD.Tests
         }
 
         [Fact]
-        public void Reconnect_RetriesAfterLoggingInAgain_OrAsksForANewLogin()
+        public void Reconnect_RetriesReads_ButNeverRunsAnUpdateTwice()
         {
             Entrar();
             Reiniciar("admin=clave");
+            int recsOut;
+            object parametros = DBNull.Value;
+            object dueno = "dueño";
+            Assert.Equal("AS_GetRecords(Empleados, 5, 0, , [], dueño)",
+                kNmCtano.AS_GetRecords("Empleados", 5, out recsOut, 0, "", ref parametros, ref dueno));
+
+            // The server runs the statement and the connection drops before its answer: the
+            // statement is not sent again, the caller is told, and the session is already rebuilt.
+            Action corte = () => OperationContext.Current.Channel.Abort();
             object salida;
             string error;
+            COMException e = null;
+            Assert.Single(Eco(() => e = Assert.Throws<COMException>(
+                () => kNmCtano.EjecutarSQL(new object[] { "DELETE FROM T" }, out salida, out error)), corte).Split('\n'),
+                linea => linea == "EjecutarSQL([DELETE FROM T])");
+            Assert.Contains("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+            int errores;
+            Assert.Single(Eco(() => Assert.Throws<COMException>(
+                () => kNmCtano.AS_ApplyUpdates("Empleados", "delta", 3, out errores, ref dueno)), corte).Split('\n'),
+                linea => linea == "AS_ApplyUpdates(Empleados, delta, 3, dueño)");
             Assert.Equal(1, kNmCtano.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-            Assert.Equal(new object[] { "EjecutarSQL([SELECT 1])" }, (object[])salida);
 
             Reiniciar("admin=clave");
-            COMException e = Assert.Throws<COMException>(() => kNmCtano.Generic(new object[] { "x" }, out salida));
+            e = Assert.Throws<COMException>(() => kNmCtano.Generic(new object[] { "x" }, out salida));
             Assert.Contains("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
         }
 
