@@ -263,6 +263,7 @@ namespace KNmCtanoBD.Tests
                 () => kNmCtano.AS_ApplyUpdates("Empleados", "delta", 3, out errores, ref dueno)), corte).Split('\n'),
                 linea => linea == "AS_ApplyUpdates(Empleados, delta, 3, dueño)");
             Assert.Equal(1, kNmCtano.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            Assert.Equal(new object[] { "EjecutarSQL([SELECT 1])" }, (object[])salida);
 
             Reiniciar("admin=clave");
             e = Assert.Throws<COMException>(() => kNmCtano.Generic(new object[] { "x" }, out salida));
