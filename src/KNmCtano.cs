@@ -568,7 +568,7 @@ namespace KNmCtanoBD
         {
             if (com != null)
                 if (((IClientChannel)com).State != CommunicationState.Faulted)
-                    ((ICommunicationObject)((IClientChannel)com)).Close();
+                    ((IClientChannel)com).Close();
                 else
                     ((IClientChannel)com).Abort();
         }
