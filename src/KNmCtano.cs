@@ -447,8 +447,7 @@ namespace KNmCtanoBD
             try
             {
                 object[] vardataIN = (object[])pDataIN;
-                int lint_result = com.GenerarRMT(vardataIN);
-                return lint_result;
+                return com.GenerarRMT(vardataIN);
             }
             catch (FaultException e)
             {
